@@ -67,6 +67,7 @@ namespace KillThemAll
 
 
             harmony.PatchAll(typeof(Hooks.VanillaHook));
+            harmony.PatchAll(typeof(Hooks.UnityHook));
             netcodeValidator = new NetcodeValidator(modGUID);
             // Each emitter is attached to PlayerControllerB objects that already exist, so every
             // player carries its own network emitters.

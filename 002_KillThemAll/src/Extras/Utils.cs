@@ -10,7 +10,7 @@ namespace KillThemAll.Extras;
 /// Static helpers shared across the add-on; SetupLog must run before DebugLog, since mls stays null
 /// until then.
 /// </summary>
-internal class Utils
+internal static class Utils
 {
     public static bool isHost = false;
     private static BepInEx.Logging.ManualLogSource mls;
@@ -36,7 +36,7 @@ internal class Utils
     }
 
     // This function returns the PlayerControllerB class from the network ID
-    public static PlayerControllerB GetPlayerClassFromNetID(ulong clientID)
+    public static PlayerControllerB GetPlayerClassFromNetID(this ulong clientID)
     {
         // A ulong is never below zero, so the first test never holds; the dictionary lookup runs
         // before the null test, so an unknown id throws rather than returning null.
@@ -48,7 +48,7 @@ internal class Utils
         return playerObject.GetComponent<PlayerControllerB>();
     }
 
-    public static EnemyAI GetEnemyAIClassFromNetID(ulong enemyID)
+    public static EnemyAI GetEnemyAIClassFromNetID(this ulong enemyID)
     {
         if (enemyID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[enemyID].gameObject)
         {
@@ -58,7 +58,7 @@ internal class Utils
         return enemyObject.GetComponent<EnemyAI>();
     }
 
-    public static string GetEnemyName(ulong enemyID)
+    public static string GetEnemyName(this ulong enemyID)
     {
         if (enemyID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[enemyID].gameObject)
         {
@@ -84,7 +84,7 @@ internal class Utils
     /// Same cleanup as the id overload, applied to a class already in hand; enemyClass must not be
     /// null.
     /// </summary>
-    public static string GetEnemyName(EnemyAI enemyClass)
+    public static string GetEnemyName(this EnemyAI enemyClass)
     {
         string enemyName = enemyClass.name;
         enemyName = enemyName.Replace("Enemy", "");
@@ -131,7 +131,7 @@ internal class Utils
         return dp[str1.Length, str2.Length];
     }
 
-    public static GameObject GetScrapObject(ulong scrapID)
+    public static GameObject GetScrapObject(this ulong scrapID)
     {
         if (scrapID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[scrapID].gameObject)
         {

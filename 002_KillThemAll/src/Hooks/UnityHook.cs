@@ -3,8 +3,6 @@ using KillThemAll.Models;
 using HarmonyLib;
 using System.Collections.Generic;
 using GameNetcodeStuff;
-using Scoops.misc;
-using SoftMasking.Full.Samples;
 using KillThemAll.Network;
 using KillThemAll.Managers;
 
@@ -22,7 +20,7 @@ internal class UnityHook
     /// pair so they never disagree.
     /// </summary>
     [HarmonyPrefix]
-    [HarmonyPatch(typeof(Unity.Netcode.NetworkManager), "DespawnObject")]
+    [HarmonyPatch(typeof(Unity.Netcode.NetworkSpawnManager), "DespawnObject")]
     private static void PrefixDespawn(Unity.Netcode.NetworkSpawnManager __instance, Unity.Netcode.NetworkObject networkObject, bool destroyObject)
     {
         if (!networkObject)

@@ -2,7 +2,6 @@ using GameNetcodeStuff;
 using HarmonyLib;
 using KillThemAll.Extras;
 using KillThemAll.Managers;
-using Scoops.misc;
 using System;
 using System.Collections.Generic;
 using System.Linq;

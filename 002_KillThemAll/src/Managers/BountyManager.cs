@@ -1,5 +1,4 @@
 using KillThemAll.Extras;
-using KillThemAll.Managers.KillableEnemies;
 using KillThemAll.Models;
 using System;
 using System.Collections.Generic;

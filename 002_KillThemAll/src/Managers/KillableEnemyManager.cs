@@ -1,10 +1,8 @@
 using BepInEx;
-using BepInEx.Bootstrap;
 using BepInEx.Logging;
 using KillThemAll.Extras;
 using KillThemAll.Models;
 using KillThemAll.Network;
-using KillThemAll.Patching;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -466,7 +464,7 @@ namespace KillThemAll.Managers
                 tombScrapScript.playerName = playerThatKilled.playerUsername;
                 tombScrapScript.meshIndex = mesh;
                 tombScrapScript.matIndex = mat;
-                tombScrapScript.OnSpawnInit(spawned: false);
+                tombScrapScript.OnSpawnInit(saveLoaded: false);
             }
             Utils.DebugLog("Tombstone Spawned! Killer: " + playerThatKilled.playerUsername + ", Enemy: " + enemyKilled_Id.GetEnemyName());
         }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 
 namespace KillThemAll.Models
