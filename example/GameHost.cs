@@ -147,7 +147,7 @@ namespace Example
             return current;
         }
 
-        private static T EnemyPrefab<T>(string name) where T : EnemyAI
+        public static T EnemyPrefab<T>(string name) where T : EnemyAI
         {
             var prefab = GameObject.Prefab(name);
             prefab.AddComponent<NetworkObject>();

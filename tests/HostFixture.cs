@@ -27,6 +27,10 @@ namespace Tests
             Host.LoadPlugins();
             Host.StartGame();
         }
+
+        /// <summary>Sets a Kill Them All setting through the plug-in's own config, as a player would.</summary>
+        public static void Set<T>(string section, string key, T value) =>
+            global::KillThemAll.KillThemAll.instance.Config.Bind(section, key, value, "").Value = value;
     }
 
     [CollectionDefinition("Game")]

@@ -18,7 +18,7 @@ namespace UnityEngine
         public float speed { get; set; } = 1;
 
         /// <summary>Stand-in only: the state the last Play started.</summary>
-        public string currentState { get; private set; }
+        public string currentState { get; set; }
 
         public void Play(string stateName, int layer) => currentState = stateName;
         public void Play(string stateName, int layer, float normalizedTime) => currentState = stateName;
