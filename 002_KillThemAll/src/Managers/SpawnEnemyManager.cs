@@ -76,7 +76,7 @@ namespace KillThemAll.Managers
             //if no killableEnemy class attached, attach then assign data
             if (spawnedEnemy.GetComponent<Models.KillableEnemy>() == null)
             {
-                if (spawnedEnemy.GetComponent<EnemyAI>() != null)
+                if (spawnedEnemy.GetComponent<EnemyAI>() == null)
                     Utils.DebugLog("ERROR: Cant find EnemyAI Class on " + spawnedEnemy.name);
 
                 // Only the root object is searched, unlike the child search used for
