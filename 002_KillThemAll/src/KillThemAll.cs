@@ -514,8 +514,8 @@ namespace KillThemAll
         /// </summary>
         public Tomb GetTombById(int id, string fileSave)
         {
-            // Removing the first entry leaves a leading '|', as in "|{b}". It is stripped here so
-            // the stored string keeps its no-leading-separator form.
+            // A store written by an earlier version may start with '|', as in "|{b}". It is stripped
+            // here so the stored string keeps its no-leading-separator form.
             if (TombSaveEntry.Value.StartsWith('|')) TombSaveEntry.Value = TombSaveEntry.Value.Substring(1);
 
             string[] tombList = TombSaveEntry.Value.Split('|');
@@ -551,9 +551,9 @@ namespace KillThemAll
                         string json = Newtonsoft.Json.JsonConvert.SerializeObject(test);
                         // Taking out an entry leaves its separators behind. Removing {b} from
                         // "{a}|{b}|{c}" gives "{a}||{c}", and the next line collapses that to
-                        // "{a}|{c}".
+                        // "{a}|{c}"; a separator left at either end, as in "|{c}", is trimmed.
                         TombSaveEntry.Value = TombSaveEntry.Value.Replace(json, "");
-                        TombSaveEntry.Value = TombSaveEntry.Value.Replace("||", "|");
+                        TombSaveEntry.Value = TombSaveEntry.Value.Replace("||", "|").Trim('|');
                     }
                     return test; 
                 }
@@ -599,7 +599,7 @@ namespace KillThemAll
                 {
                     string json = Newtonsoft.Json.JsonConvert.SerializeObject(tomb);
                     TombSaveEntry.Value = TombSaveEntry.Value.Replace(json, "");
-                    TombSaveEntry.Value = TombSaveEntry.Value.Replace("||", "|");
+                    TombSaveEntry.Value = TombSaveEntry.Value.Replace("||", "|").Trim('|');
                     Utils.DebugLog("Removed Tomb from: "+fileSave+", Tomb id: " +tomb.id);
                 }
             }
@@ -651,7 +651,7 @@ namespace KillThemAll
                 {
                     string json = Newtonsoft.Json.JsonConvert.SerializeObject(tomb);
                     TombSaveEntry.Value = TombSaveEntry.Value.Replace(json, "");
-                    TombSaveEntry.Value = TombSaveEntry.Value.Replace("||", "|");
+                    TombSaveEntry.Value = TombSaveEntry.Value.Replace("||", "|").Trim('|');
                     Utils.DebugLog("Removed (NULL)Tomb from: " + fileSave + ", Tomb id: " + tomb.id);
                 }
             }
@@ -659,8 +659,8 @@ namespace KillThemAll
         }
         public bool isIdInJason(int id)
         {
-            // This checks the id's digits against the raw saved text, not against parsed tomb ids.
-            return TombSaveEntry.Value.Contains(id.ToString());
+            // Matches the id as a saved tomb's JSON writes it, not any run of its digits in the text.
+            return TombSaveEntry.Value.Contains("\"id\":" + id + ",");
 
         }
     }
