@@ -16,15 +16,8 @@ namespace BepInEx
     public class BepInPlugin : Attribute
     {
         public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
 
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) => this.GUID = GUID;
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -15,7 +15,6 @@ namespace UnityEngine
         private bool isPrefab;
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf { get; private set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool inScene => !destroyed && !transform.root.gameObject.isPrefab;

@@ -13,7 +13,6 @@ namespace UnityEngine
 
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
-        public static Vector3 up => new Vector3(0, 1, 0);
 
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized => magnitude > 1E-05f ? this / magnitude : zero;

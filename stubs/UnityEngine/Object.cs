@@ -48,11 +48,6 @@ namespace UnityEngine
                 gameObject.transform.SetParent(null);
                 gameObject.DestroyHierarchy();
             }
-            else if (obj is Component component)
-            {
-                component.gameObject.components.Remove(component);
-                component.destroyed = true;
-            }
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
