@@ -14,13 +14,12 @@ namespace Example
 {
     public class GameHost
     {
-        public static readonly string[] PluginAssemblies = { "SilentLandmines", "KillThemAll" };
+        private static readonly string[] PluginAssemblies = { "SilentLandmines", "KillThemAll" };
 
         private readonly HashSet<GameObject> started = new HashSet<GameObject>();
 
         public string Folder { get; }
         public PlayerControllerB Player { get; private set; }
-        public Terminal Terminal { get; private set; }
         public GameObject NutcrackerPrefab { get; private set; }
         public GameObject ButlerPrefab { get; private set; }
 
@@ -74,17 +73,17 @@ namespace Example
             Player.ConnectClientToPlayerObject();
 
             var nutcracker = EnemyPrefab<NutcrackerEnemyAI>("NutcrackerEnemy");
-            nutcracker.gunPrefab = ItemPrefab("ShotgunItem");
-            nutcracker.shotgunShellPrefab = ItemPrefab("GunAmmo");
+            nutcracker.gunPrefab = NetworkPrefab("ShotgunItem");
+            nutcracker.shotgunShellPrefab = NetworkPrefab("GunAmmo");
             var butler = EnemyPrefab<ButlerEnemyAI>("ButlerEnemy");
-            butler.knifePrefab = ItemPrefab("KnifeItem");
+            butler.knifePrefab = NetworkPrefab("KnifeItem");
             (NutcrackerPrefab, ButlerPrefab) = (nutcracker.gameObject, butler.gameObject);
             var moon = new SelectableLevel { name = "Experimentation" };
             moon.Enemies.Add(new SpawnableEnemyWithRarity { enemyType = new EnemyType { enemyName = "Nutcracker", enemyPrefab = NutcrackerPrefab } });
             moon.Enemies.Add(new SpawnableEnemyWithRarity { enemyType = new EnemyType { enemyName = "Butler", enemyPrefab = ButlerPrefab } });
-            Terminal = new GameObject("Terminal").AddComponent<Terminal>();
-            Terminal.moonsCatalogueList = new[] { moon };
-            Start(Terminal.gameObject);
+            var terminal = new GameObject("Terminal").AddComponent<Terminal>();
+            terminal.moonsCatalogueList = new[] { moon };
+            Start(terminal.gameObject);
         }
 
         /// <summary>The engine's Start of an object, once.</summary>
@@ -149,8 +148,7 @@ namespace Example
 
         public static T EnemyPrefab<T>(string name) where T : EnemyAI
         {
-            var prefab = GameObject.Prefab(name);
-            prefab.AddComponent<NetworkObject>();
+            var prefab = NetworkPrefab(name);
             var enemy = prefab.AddComponent<T>();
             enemy.creatureSFX = prefab.AddComponent<AudioSource>();
             enemy.creatureVoice = prefab.AddComponent<AudioSource>();
@@ -160,7 +158,7 @@ namespace Example
             return enemy;
         }
 
-        private static GameObject ItemPrefab(string name)
+        private static GameObject NetworkPrefab(string name)
         {
             var prefab = GameObject.Prefab(name);
             prefab.AddComponent<NetworkObject>();
