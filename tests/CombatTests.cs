@@ -2,6 +2,7 @@ using System.Linq;
 using KillThemAll.Extras;
 using KillThemAll.Managers;
 using KillThemAll.Models;
+using KillThemAll.Network;
 using Unity.Netcode;
 using UnityEngine;
 using Xunit;
@@ -142,6 +143,30 @@ namespace Tests
             Assert.Equal(0, killable.CurrentHealth);
             Assert.Equal(knives + 1, Spawned("KnifeItem(Clone)").Length);
             Assert.Equal(kills + 1, BountyManager.Instance.enemyKilledList.Count);
+        }
+
+        [Fact]
+        public void MessagesAboutObjectsNoLongerSpawnedAreDropped()
+        {
+            var player = fixture.Host.Player;
+            var enemy = fixture.Host.SpawnEnemy(fixture.Host.ButlerPrefab, Vector3.zero);
+            var gone = fixture.Host.SpawnEnemy(fixture.Host.ButlerPrefab, Vector3.zero);
+            var goneId = gone.NetworkObjectId;
+            gone.NetworkObject.Despawn();
+            var tomb = Object.Instantiate(KillableEnemyManager.Instance.enemyTomb.spawnPrefab, Vector3.zero, Quaternion.identity).GetComponent<TombScrap>();
+            tomb.NetworkObject.Spawn();
+
+            gone.HitEnemy(1, player);
+            player.GetComponent<KillableEnemyEmitter>().DoDamageClientRpc(enemy.NetworkObjectId, goneId, 1);
+            player.GetComponent<KillableEnemyEmitter>().DoKillClientRpc(enemy.NetworkObjectId, goneId);
+            player.GetComponent<TombScrapEmitter>().SpawnTombClientRpc(enemy.NetworkObjectId, player.NetworkObjectId, goneId, 9, 0, 0);
+            player.GetComponent<TombScrapEmitter>().SpawnTombClientRpc(goneId, player.NetworkObjectId, tomb.NetworkObjectId, 9, 0, 0);
+
+            Assert.False(enemy.isEnemyDead);
+            Assert.Equal(5, enemy.GetComponent<KillableEnemy>().CurrentHealth);
+            Assert.Equal(("Employee", 9), (tomb.playerName, tomb.scrapValue));
+            enemy.NetworkObject.Despawn();
+            tomb.NetworkObject.Despawn();
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace Tests
         public HostFixture()
         {
             Host = new GameHost(GameHost.FreshFolder());
-            // Input of our own: values saved by an earlier run, and enemies that other mods register.
+            // Input of our own: values saved by an earlier run, and enemies that other mods register, one named like a base-game enemy.
             File.WriteAllLines(Path.Combine(Host.Folder, "BepInEx", "config", "KillThemAll.Main.cfg"), new[]
             {
                 "[KillThemAll]", "Base Reward Multiplier = 3", "Hit Marker = false",
@@ -24,6 +24,7 @@ namespace Tests
             });
             LethalLib.Modules.Enemies.spawnableEnemies.Add(new LethalLib.Modules.Enemies.SpawnableEnemy { enemy = new EnemyType { enemyName = "Lurker" } });
             LethalBestiary.Modules.Enemies.spawnableEnemies.Add(new LethalBestiary.Modules.Enemies.SpawnableEnemy { enemy = new EnemyType { enemyName = "ShriekerEnemy" } });
+            LethalBestiary.Modules.Enemies.spawnableEnemies.Add(new LethalBestiary.Modules.Enemies.SpawnableEnemy { enemy = new EnemyType { enemyName = "NutcrackerEnemy" } });
             Host.LoadPlugins();
             Host.StartGame();
         }

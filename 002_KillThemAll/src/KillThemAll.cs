@@ -177,12 +177,11 @@ namespace KillThemAll
                 // Every enemy gets a health entry in "Enemy Health" with a default of 3. The
                 // current value is copied into the manager once here.
                 var configEntry = Config.Bind(configSection, configKey, configDefaultValue, "Health points for " + enemyName + "s"); // Bind the configuration entry
-                // Dictionary.Add throws on a duplicate key. Two sources that produce the same
-                // stripped name, such as a base-game type and a LethalLib enemy, would stop the
-                // loop at that point.
-                enemyConfigEntries.Add(enemyName, configEntry);
+                // Two sources that produce the same stripped name, such as a base-game type and a
+                // LethalLib enemy, share the one entry that Bind returns for that key.
+                enemyConfigEntries[enemyName] = configEntry;
                 
-                KillableEnemyManager.Instance.enemyHealthDictionary.Add(enemyName, configEntry.Value);
+                KillableEnemyManager.Instance.enemyHealthDictionary[enemyName] = configEntry.Value;
 
                 Utils.DebugLog("Config entry created for: " + enemyName);
             }

@@ -38,9 +38,9 @@ internal static class Utils
     // This function returns the PlayerControllerB class from the network ID
     public static PlayerControllerB GetPlayerClassFromNetID(this ulong clientID)
     {
-        // A ulong is never below zero, so the first test never holds; the dictionary lookup runs
-        // before the null test, so an unknown id throws rather than returning null.
-        if (clientID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[clientID].gameObject)
+        // A ulong is never below zero, so the first test never holds; an id that is not spawned
+        // returns null.
+        if (clientID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects.ContainsKey(clientID) || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[clientID].gameObject)
         {
             return null;
         }
@@ -50,7 +50,7 @@ internal static class Utils
 
     public static EnemyAI GetEnemyAIClassFromNetID(this ulong enemyID)
     {
-        if (enemyID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[enemyID].gameObject)
+        if (enemyID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects.ContainsKey(enemyID) || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[enemyID].gameObject)
         {
             return null;
         }
@@ -60,7 +60,7 @@ internal static class Utils
 
     public static string GetEnemyName(this ulong enemyID)
     {
-        if (enemyID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[enemyID].gameObject)
+        if (enemyID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects.ContainsKey(enemyID) || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[enemyID].gameObject)
         {
             return null;
         }
@@ -133,7 +133,7 @@ internal static class Utils
 
     public static GameObject GetScrapObject(this ulong scrapID)
     {
-        if (scrapID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[scrapID].gameObject)
+        if (scrapID < 0 || NetworkManager.Singleton == null || !NetworkManager.Singleton.SpawnManager.SpawnedObjects.ContainsKey(scrapID) || !NetworkManager.Singleton.SpawnManager.SpawnedObjects[scrapID].gameObject)
         {
             Utils.DebugLog("Scrap ID: " + scrapID + " Not found or Network Manager does not exist");
             return null;

@@ -106,7 +106,7 @@ namespace KillThemAll.Managers
 
             int rarity = UnityEngine.Random.Range(0, 100);
             Utils.DebugLog("Chance = " + rarity + ", need below" + chanceToSpawnPerHour);
-            if (rarity > chanceToSpawnPerHour)
+            if (rarity >= chanceToSpawnPerHour)
             {
                 
                 retryAtThisHour = Utils.GetTimeOfRound() + timeBetweenRetryingBounties;
@@ -143,7 +143,7 @@ namespace KillThemAll.Managers
         public bool CheckIfBountyShouldSpawnThisRound()
         {
             var rarity = UnityEngine.Random.Range(0, 100);
-            return shouldSpawnThisRound = rarity <= chanceToSpawnPerRound;
+            return shouldSpawnThisRound = rarity < chanceToSpawnPerRound;
         }
 
         public void OnSpawnBounty()
