@@ -94,8 +94,8 @@ namespace KillThemAll.Managers
                 if (killable == null)
                     return 0;
                 killable.isBounty = true;
-                // The multiplier is truncated to an int, so 1.5 pays as 1; 100 HP with base 10 and
-                // multiplier 2 gives 2000.
+                // The multiplier and its setting are ints, so the cast changes nothing; 100 HP with
+                // base 10 and multiplier 2 gives 2000.
                 killable.Reward = (killable.StartingHealth * KillableEnemyManager.Instance.baseKillRewardMultiplier) * (int)BountyManager.Instance.rewardMultiplier;
                 Utils.DebugLog("(had to attach KE class) spawned bounty: " + spawnedEnemy.name + ", reward: " + killable.Reward);
 
