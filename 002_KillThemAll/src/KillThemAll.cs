@@ -338,7 +338,7 @@ namespace KillThemAll
                 return;
             }
             KillableEnemyManager.Instance.hitmarkHUD = hitMarkAsset.LoadAsset<GameObject>("HitmarkImg");
-            if ((bool)KillableEnemyManager.Instance.hitmarkHUD)
+            if (KillableEnemyManager.Instance.hitmarkHUD)
             {
                 Utils.DebugLog("Successfully found object in assetbundle ( hitmark HUD obj) " + KillableEnemyManager.Instance.hitmarkHUD.name);
             }
@@ -356,7 +356,7 @@ namespace KillThemAll
             KillableEnemyManager.Instance.hitmarkSfx = hitMarkSfxAsset.LoadAllAssets<AudioClip>().ToList();
             // Index 0 throws if the bundle holds no audio clips, so the bundle must contain at
             // least one clip.
-            if ((bool)KillableEnemyManager.Instance.hitmarkSfx[0])
+            if (KillableEnemyManager.Instance.hitmarkSfx[0])
             {
                 Utils.DebugLog("Successfully found object in assetbundle ( sfx hitmark )");
             }
@@ -375,7 +375,7 @@ namespace KillThemAll
             KillableEnemyManager.Instance.tombDropEffect = vfxBundle.LoadAsset<GameObject>("Assets/LethalCompany/Mods/VFX/Smoke.prefab");
             KillableEnemyManager.Instance.enemyBountyEffect = vfxBundle.LoadAsset<GameObject>("Assets/LethalCompany/Mods/VFX/BountyAura.prefab");
             
-            if ((bool)KillableEnemyManager.Instance.enemyDeathEffect && (bool)KillableEnemyManager.Instance.tombDropEffect && (bool)KillableEnemyManager.Instance.enemyBountyEffect)
+            if (KillableEnemyManager.Instance.enemyDeathEffect && KillableEnemyManager.Instance.tombDropEffect && KillableEnemyManager.Instance.enemyBountyEffect)
             {
                 Utils.DebugLog("Successfully found objects in vfx bundle");
             }
@@ -392,7 +392,7 @@ namespace KillThemAll
             }
             KillableEnemyManager.Instance.playerReactionSfx = new List<AudioClip>();
             KillableEnemyManager.Instance.playerReactionSfx = playerReactionsSfxAsset.LoadAllAssets<AudioClip>().ToList();
-            if ((bool)KillableEnemyManager.Instance.playerReactionSfx[0])
+            if (KillableEnemyManager.Instance.playerReactionSfx[0])
             {
                 Utils.DebugLog("Successfully found object in assetbundle ( playerReactionsSfxAsset )");
             }
@@ -410,7 +410,7 @@ namespace KillThemAll
             UIManager.Instance.notificationElementObj = notificationAsset.LoadAllAssets<GameObject>().ToList();
             // The notification bundle must hold at least two GameObjects. Index 0 is used as the
             // element and index 1 as the top element, and that order comes from LoadAllAssets.
-            if ((bool)UIManager.Instance.notificationElementObj[0])
+            if (UIManager.Instance.notificationElementObj[0])
             {
                 Utils.DebugLog("Successfully found object in assetbundle ( notification element obj) " + UIManager.Instance.notificationElementObj[0].name);
             }
@@ -418,7 +418,7 @@ namespace KillThemAll
             {
                 Utils.DebugLog("ERROR: Not found object in assetbundle ( notification element obj)");
             }
-            if ((bool)UIManager.Instance.notificationElementObj[1])
+            if (UIManager.Instance.notificationElementObj[1])
             {
                 Utils.DebugLog("Successfully found object in assetbundle ( notification top element obj) " + UIManager.Instance.notificationElementObj[1].name);
             }
@@ -434,7 +434,7 @@ namespace KillThemAll
             }
 
             Item tombScrapAsset = tombstoneAsset.LoadAsset<Item>("Assets/LethalCompany/Mods/Scraps/Tombstones/Tombstones.asset");
-            if ((bool)tombScrapAsset)
+            if (tombScrapAsset)
             {
                 Utils.DebugLog("Successfully found object in assetbundle ( tombScrapAsset ) ");
 
@@ -474,7 +474,7 @@ namespace KillThemAll
             }
 
             KillableEnemyManager.Instance.colliderTest = colliderTest.LoadAsset<GameObject>("Cube");
-            if ((bool)KillableEnemyManager.Instance.colliderTest)
+            if (KillableEnemyManager.Instance.colliderTest)
             {
                 Utils.DebugLog("Successfully found object in assetbundle( colliderTest cube )"+ KillableEnemyManager.Instance.colliderTest.ToString());
             }

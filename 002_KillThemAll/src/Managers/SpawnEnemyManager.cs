@@ -94,9 +94,8 @@ namespace KillThemAll.Managers
                 if (killable == null)
                     return 0;
                 killable.isBounty = true;
-                // The multiplier and its setting are ints, so the cast changes nothing; 100 HP with
-                // base 10 and multiplier 2 gives 2000.
-                killable.Reward = (killable.StartingHealth * KillableEnemyManager.Instance.baseKillRewardMultiplier) * (int)BountyManager.Instance.rewardMultiplier;
+                // 100 HP with base 10 and multiplier 2 gives 2000.
+                killable.Reward = (killable.StartingHealth * KillableEnemyManager.Instance.baseKillRewardMultiplier) * BountyManager.Instance.rewardMultiplier;
                 Utils.DebugLog("(had to attach KE class) spawned bounty: " + spawnedEnemy.name + ", reward: " + killable.Reward);
 
                 //apply aura vfx on all clients using server rpc + network object/trigger
@@ -109,7 +108,7 @@ namespace KillThemAll.Managers
             {
                 var killable = spawnedEnemy.GetComponent<Models.KillableEnemy>();
                 killable.isBounty = true;
-                killable.Reward = (killable.StartingHealth * KillableEnemyManager.Instance.baseKillRewardMultiplier) * (int)BountyManager.Instance.rewardMultiplier;
+                killable.Reward = (killable.StartingHealth * KillableEnemyManager.Instance.baseKillRewardMultiplier) * BountyManager.Instance.rewardMultiplier;
                 Utils.DebugLog("(class already attached) spawned bounty: " + spawnedEnemy.name + ", reward: " + killable.Reward);
 
                 //apply aura vfx on all clients using server rpc + network object/trigger
