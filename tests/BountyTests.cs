@@ -64,7 +64,7 @@ namespace Tests
             fixture.Host.Start(terminal.gameObject);
 
             Assert.Equal(new[] { "Nutcracker", "Butler", "ForestGiant" }, SpawnEnemyManager.listOfSpawnableEnemies.Select(e => e.name));
-            Assert.Same(terminal, BountyManager.Instance.__terminal);
+            Assert.Same(terminal, BountyManager.Instance.terminal);
 
             Bounty("Bounties per round", 2);
             UnityEngine.Random.InitState(3);

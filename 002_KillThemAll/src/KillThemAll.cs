@@ -125,15 +125,15 @@ namespace KillThemAll
                 // Type names are turned into config keys by stripping "Enemy", "(Clone)",
                 // ".prefab" and "AI". For example, "FlowermanAI" becomes "Flowerman" and
                 // "SpringManAI" becomes "SpringMan".
-                var nname = subClass.Name;
-                nname = nname.Replace("Enemy", "");
-                nname = nname.Replace("(Clone)", "");
-                nname = nname.Replace(".prefab", "");
-                nname = nname.Replace("AI", "");
+                var name = subClass.Name;
+                name = name.Replace("Enemy", "");
+                name = name.Replace("(Clone)", "");
+                name = name.Replace(".prefab", "");
+                name = name.Replace("AI", "");
 
-                Utils.DebugLog("Found enemy: " + nname);
+                Utils.DebugLog("Found enemy: " + name);
 
-                InGameEnemiesList.Add(nname);
+                InGameEnemiesList.Add(name);
             }
 
             // Get all LethalLib spawnable enemies
@@ -330,8 +330,8 @@ namespace KillThemAll
         /// </summary>
         private void LoadAssetBundles()
         {
-            string text = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            hitMarkAsset = AssetBundle.LoadFromFile(Path.Combine(text, "hitmarkassetbundle"));
+            string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            hitMarkAsset = AssetBundle.LoadFromFile(Path.Combine(directory, "hitmarkassetbundle"));
             if (hitMarkAsset == null)
             {
                 Utils.DebugLog("ERROR: Failed to load hitMarkAsset asset bundles");
@@ -346,7 +346,7 @@ namespace KillThemAll
             {
                 Utils.DebugLog("ERROR: Not found object in assetbundle ( hitmark HUD obj)");
             }
-            hitMarkSfxAsset = AssetBundle.LoadFromFile(Path.Combine(text, "hitmarksfxassetbundle"));
+            hitMarkSfxAsset = AssetBundle.LoadFromFile(Path.Combine(directory, "hitmarksfxassetbundle"));
             if (hitMarkSfxAsset == null)
             {
                 Utils.DebugLog("ERROR: Failed to load hit mark sfx asset bundles");
@@ -364,7 +364,7 @@ namespace KillThemAll
             {
                 Utils.DebugLog("ERROR: Not found object in assetbundle ( sfx hitmark )");
             }
-            vfxBundle = AssetBundle.LoadFromFile(Path.Combine(text, "vfxbundle.assets"));
+            vfxBundle = AssetBundle.LoadFromFile(Path.Combine(directory, "vfxbundle.assets"));
 
             if (vfxBundle == null)
             {
@@ -384,7 +384,7 @@ namespace KillThemAll
                 Utils.DebugLog("ERROR: Not found object in vfx bundle");
             }
 
-            playerReactionsSfxAsset = AssetBundle.LoadFromFile(Path.Combine(text, "reactionsfxassetbundle"));
+            playerReactionsSfxAsset = AssetBundle.LoadFromFile(Path.Combine(directory, "reactionsfxassetbundle"));
             if (playerReactionsSfxAsset == null)
             {
                 Utils.DebugLog("ERROR: Failed to load hit mark sfx asset bundles");
@@ -400,7 +400,7 @@ namespace KillThemAll
             {
                 Utils.DebugLog("ERROR: Not found object in assetbundle ( playerReactionsSfxAsset )");
             }
-            notificationAsset = AssetBundle.LoadFromFile(Path.Combine(text, "notificationassetbundle"));
+            notificationAsset = AssetBundle.LoadFromFile(Path.Combine(directory, "notificationassetbundle"));
             if (notificationAsset == null)
             {
                 Utils.DebugLog("ERROR: Failed to load notificationAsset bundles");
@@ -426,7 +426,7 @@ namespace KillThemAll
             {
                 Utils.DebugLog("ERROR: Not found object in assetbundle ( notification top element obj)");
             }
-            tombstoneAsset = AssetBundle.LoadFromFile(Path.Combine(text, "tombstoneassetbundle.assets"));
+            tombstoneAsset = AssetBundle.LoadFromFile(Path.Combine(directory, "tombstoneassetbundle.assets"));
             if (tombstoneAsset == null)
             {
                 Utils.DebugLog("ERROR: Failed to load tombstoneAsset bundles");
@@ -466,7 +466,7 @@ namespace KillThemAll
 
             KillableEnemyManager.Instance.enemyTomb = tombScrapAsset;
 
-            colliderTest = AssetBundle.LoadFromFile(Path.Combine(text, "colidertest"));
+            colliderTest = AssetBundle.LoadFromFile(Path.Combine(directory, "colidertest"));
             if (colliderTest == null)
             {
                 Utils.DebugLog("ERROR: Failed to load colidertest asset bundles");
@@ -490,14 +490,14 @@ namespace KillThemAll
         /// </summary>
         public void SaveTombScrapOnShip(string fileSave, int id, int meshIndex, int matIndex, string enemyName, string playerThatKilled)
         {
-            if (isIdInJason(id))
+            if (isIdInJson(id))
             {
                 Utils.DebugLog("Tomb with id: " + id + " already exists, skipping save!");
                 return;
             }
 
-            Tomb test = new Tomb(fileSave, id, meshIndex, matIndex,  enemyName, playerThatKilled);
-            string json = Newtonsoft.Json.JsonConvert.SerializeObject(test, Newtonsoft.Json.Formatting.None);
+            Tomb tomb = new Tomb(fileSave, id, meshIndex, matIndex,  enemyName, playerThatKilled);
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(tomb, Newtonsoft.Json.Formatting.None);
 
             // Tombs are stored as one string of compact JSON objects joined by '|', with no
             // leading separator on the first entry. For example, "" becomes "{a}", and "{a}"
@@ -539,22 +539,22 @@ namespace KillThemAll
                     // Ids are matched only within the given save file, so the same id saved under
                     // another file is never returned or removed here.
                     tombs.RemoveAll(t => !(t.fileSave == fileSave));
-                    Tomb test = tombs.FirstOrDefault(t => t.id == id);
-                    if (test != null)
+                    Tomb savedTomb = tombs.FirstOrDefault(t => t.id == id);
+                    if (savedTomb != null)
                     { 
                         // Removal finds the stored text by serializing the tomb again, so this
                         // must produce exactly the same JSON as the save path, which uses
                         // Formatting.None. Any change to Tomb's fields or serializer settings must
                         // keep both paths identical, or the entry will not be found and will stay
                         // saved.
-                        string json = Newtonsoft.Json.JsonConvert.SerializeObject(test);
+                        string json = Newtonsoft.Json.JsonConvert.SerializeObject(savedTomb);
                         // Taking out an entry leaves its separators behind. Removing {b} from
                         // "{a}|{b}|{c}" gives "{a}||{c}", and the next line collapses that to
                         // "{a}|{c}"; a separator left at either end, as in "|{c}", is trimmed.
                         TombSaveEntry.Value = TombSaveEntry.Value.Replace(json, "");
                         TombSaveEntry.Value = TombSaveEntry.Value.Replace("||", "|").Trim('|');
                     }
-                    return test; 
+                    return savedTomb; 
                 }
                 else
                 {
@@ -656,7 +656,7 @@ namespace KillThemAll
             }
 
         }
-        public bool isIdInJason(int id)
+        public bool isIdInJson(int id)
         {
             // Matches the id as a saved tomb's JSON writes it, not any run of its digits in the text.
             return TombSaveEntry.Value.Contains("\"id\":" + id + ",");

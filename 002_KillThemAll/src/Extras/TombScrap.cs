@@ -170,12 +170,12 @@ public class TombScrap : GrabbableObject
 
     public override void FallWithCurve()
     {
-        float num = this.startFallingPosition.y - this.targetFloorPosition.y;
+        float fallDistance = this.startFallingPosition.y - this.targetFloorPosition.y;
         // Newly spawned tombs keep their spawn rotation until they first hit the ground.
         if (!HasJustSpawned)
             transform.rotation = Quaternion.Euler(this.itemProperties.restingRotation.x, this.floorYRot + this.itemProperties.floorYOffset + 90f, this.itemProperties.restingRotation.z);
         // Falls longer than 5 units use the curve with no bounce.
-        if (num > 5f)
+        if (fallDistance > 5f)
         {
             base.transform.localPosition = Vector3.Lerp(this.startFallingPosition, this.targetFloorPosition, StartOfRound.Instance.objectFallToGroundCurveNoBounce.Evaluate(this.fallTime));
         }
@@ -185,7 +185,7 @@ public class TombScrap : GrabbableObject
         }
         // Progress per frame is 6·dt/distance, so a fall of 3 units at 60 fps finishes in about 30
         // frames. A distance of zero divides by zero.
-        this.fallTime += Mathf.Abs(Time.deltaTime * 6f / num);
+        this.fallTime += Mathf.Abs(Time.deltaTime * 6f / fallDistance);
     }
 
     public override void OnHitGround()

@@ -44,9 +44,9 @@ internal class VanillaHook
             // Every active TombScrap in the scene is sent, not only those in the ship. The data is
             // sent again on each connect, and LoadItemSaveDataOnJoin ignores tombs that are
             // already filled.
-            List<TombScrap> tombsInsideShip = UnityEngine.Object.FindObjectsByType<TombScrap>(UnityEngine.FindObjectsInactive.Exclude, UnityEngine.FindObjectsSortMode.None).ToList();
+            List<TombScrap> activeTombs = UnityEngine.Object.FindObjectsByType<TombScrap>(UnityEngine.FindObjectsInactive.Exclude, UnityEngine.FindObjectsSortMode.None).ToList();
 
-            foreach (var tomb in tombsInsideShip)
+            foreach (var tomb in activeTombs)
             {
                 var tombNetworkID = tomb.GetComponent<Unity.Netcode.NetworkObject>().NetworkObjectId;
                 StartOfRound.Instance.allPlayerScripts[0].gameObject.GetComponent<Network.TombScrapEmitter>().SendTombDataSaveServerRpc(tombNetworkID, tomb.enemyName, tomb.playerName, tomb.meshIndex, tomb.matIndex);
@@ -187,13 +187,11 @@ internal class VanillaHook
     [HarmonyPostfix]
     private static void GetAllEnemies(ref SelectableLevel[] ___moonsCatalogueList, Terminal __instance)
     {
-        SelectableLevel[] moonsCatalogueList = ___moonsCatalogueList;
-
         // One Enemy instance is reused for every entry. If Enemy is a class, every list entry
         // points to the same object and ends up with the last values set.
         var enemy = new SpawnEnemyManager.Enemy();
 
-        foreach (SelectableLevel level in moonsCatalogueList)
+        foreach (SelectableLevel level in ___moonsCatalogueList)
         {
             // inside enemy
             for (int i = 0; i < level.Enemies.Count; i++)
@@ -231,7 +229,7 @@ internal class VanillaHook
         }
 
         // Stored for BountyManager, which gets it only here, when the terminal starts.
-        BountyManager.Instance.__terminal = __instance; // required for bounty to work
-        Utils.DebugLog("server BountyManager.Instance.__terminal " + BountyManager.Instance.__terminal);
+        BountyManager.Instance.terminal = __instance; // required for bounty to work
+        Utils.DebugLog("server BountyManager.Instance.terminal " + BountyManager.Instance.terminal);
     }
 }

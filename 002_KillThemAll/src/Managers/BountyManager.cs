@@ -44,7 +44,7 @@ namespace KillThemAll.Managers
 
         public List<EnemyKilled> enemyKilledList = new List<EnemyKilled>();
 
-        public Terminal __terminal;
+        public Terminal terminal;
         public static BountyManager Instance
         {
             get
@@ -155,29 +155,29 @@ namespace KillThemAll.Managers
 
         public void SaveKilledEnemy(string name, string player, bool wasBounty, int reward)
         {
-            EnemyKilled temp;
-            temp.name = name;
-            temp.killerName = player;
-            temp.wasBounty = wasBounty;
-            temp.reward = reward;
+            EnemyKilled enemyKilled;
+            enemyKilled.name = name;
+            enemyKilled.killerName = player;
+            enemyKilled.wasBounty = wasBounty;
+            enemyKilled.reward = reward;
 
             Utils.DebugLog("Added killed enemy: " +
-                temp.name + " that died by: " +
-                temp.killerName + " for " +
-                temp.reward + (temp.wasBounty ? " and was a bounty" : " and was not a bounty"));
+                enemyKilled.name + " that died by: " +
+                enemyKilled.killerName + " for " +
+                enemyKilled.reward + (enemyKilled.wasBounty ? " and was a bounty" : " and was not a bounty"));
 
-            enemyKilledList.Add(temp);
+            enemyKilledList.Add(enemyKilled);
         }
 
         private void GiveCreditsToCrew(int reward)
         {
-            if(__terminal == null)
+            if(terminal == null)
             {
                 Utils.DebugLog("ERROR: Reference to terminal is null! Cant give credits");
                 return;
             }
-            __terminal.groupCredits += reward;
-            __terminal.SyncGroupCreditsServerRpc(__terminal.groupCredits, __terminal.numberOfItemsInDropship);
+            terminal.groupCredits += reward;
+            terminal.SyncGroupCreditsServerRpc(terminal.groupCredits, terminal.numberOfItemsInDropship);
         }
     }
 }

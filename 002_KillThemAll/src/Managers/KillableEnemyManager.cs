@@ -169,10 +169,10 @@ namespace KillThemAll.Managers
             // with zero similarity never counts.
             foreach (var item in enemyHealthDictionary)
             {
-                var tmp = Extras.Utils.SimilarityRatio(outputName, item.Key);
-                if (tmp > highestSimilarity)
+                var similarity = Extras.Utils.SimilarityRatio(outputName, item.Key);
+                if (similarity > highestSimilarity)
                 {
-                    highestSimilarity = tmp;
+                    highestSimilarity = similarity;
 
                     // A non-positive configured health keeps the previous best or the 10000
                     // default instead of spawning a dead enemy.
@@ -180,7 +180,7 @@ namespace KillThemAll.Managers
                         startingHealth = item.Value;
 
                     EnemyKey = item.Key;
-                    Utils.DebugLog("Comparing name: " + outputName + ", against: " + item.Key + " | Similarity = " + tmp);
+                    Utils.DebugLog("Comparing name: " + outputName + ", against: " + item.Key + " | Similarity = " + similarity);
                 }
             }
 
@@ -237,13 +237,13 @@ namespace KillThemAll.Managers
             // Server-side death entry point: drops loot, records the kill, announces it, then fans
             // the kill out to all clients.
             var enemyHit = enemyHit_Id.GetEnemyAIClassFromNetID();
-            var network = enemyHit.GetComponent<KillableEnemy>();
+            var killableEnemy = enemyHit.GetComponent<KillableEnemy>();
 
             //Spawn enemy loot
             OnServerEnemyDropItem(enemyHit);
 
             //save killed enemy
-            BountyManager.Instance.SaveKilledEnemy(enemyHit.GetEnemyName(), playerThatKilled_Id.GetPlayerClassFromNetID().playerUsername, network.isBounty, network.Reward);
+            BountyManager.Instance.SaveKilledEnemy(enemyHit.GetEnemyName(), playerThatKilled_Id.GetPlayerClassFromNetID().playerUsername, killableEnemy.isBounty, killableEnemy.Reward);
 
             //announce player killed miniboss
             UIManager.Instance.PrepareOnKillServerRPC_Notification(enemyHit.NetworkObjectId, playerThatKilled_Id);
@@ -288,8 +288,8 @@ namespace KillThemAll.Managers
                 dropPos.z = dropPos.z + 0.5f;
 
                 //Spawn Butler Knife
-                var chainsawObject = Object.Instantiate(enemyAI.gameObject.GetComponent<ButlerEnemyAI>().knifePrefab, dropPos, Quaternion.identity, RoundManager.Instance.spawnedScrapContainer);
-                chainsawObject.GetComponent<Unity.Netcode.NetworkObject>().Spawn();
+                var knifeObject = Object.Instantiate(enemyAI.gameObject.GetComponent<ButlerEnemyAI>().knifePrefab, dropPos, Quaternion.identity, RoundManager.Instance.spawnedScrapContainer);
+                knifeObject.GetComponent<Unity.Netcode.NetworkObject>().Spawn();
 
                 Utils.DebugLog("Butler Died: Spawned Knife!");
             }

@@ -76,11 +76,11 @@ internal class UIManager
         // Right side HUD
         if (!sideNotificationParent)
         {
-            var settingsObj = new GameObject("SideNotificationParent");
+            var notificationParentObj = new GameObject("SideNotificationParent");
             // GameObject.Find throws here if this HUD path is missing, so call this only once the
             // player HUD exists.
-            settingsObj.transform.SetParent(GameObject.Find("Systems/UI/Canvas/IngamePlayerHUD/TopLeftCorner/Self").transform, false);
-            var vertical = settingsObj.AddComponent<VerticalLayoutGroup>();
+            notificationParentObj.transform.SetParent(GameObject.Find("Systems/UI/Canvas/IngamePlayerHUD/TopLeftCorner/Self").transform, false);
+            var vertical = notificationParentObj.AddComponent<VerticalLayoutGroup>();
             vertical.transform.localPosition = new Vector3(-30f, -75, 0);
             // The negative x and z scale mirror the container, so it presumably cancels a mirrored
             // parent.
@@ -97,7 +97,7 @@ internal class UIManager
             vertical.childForceExpandWidth = false;
             vertical.childForceExpandHeight = false;
 
-            sideNotificationParent = settingsObj.transform;
+            sideNotificationParent = notificationParentObj.transform;
 
             Utils.DebugLog("sideNotificationParent added " + sideNotificationParent.name + ", its parent is " + sideNotificationParent.transform.parent.name);
         }
@@ -105,10 +105,10 @@ internal class UIManager
         // Center Top HUD
         if (!topNotificationParent)
         {
-            var settingsObj = new GameObject("topNotificationParent");
+            var notificationParentObj = new GameObject("topNotificationParent");
             var parentTransform = HUDManager.Instance.Inventory.canvasGroup.transform.parent;
-            settingsObj.transform.SetParent(parentTransform, false);
-            var vertical = settingsObj.AddComponent<VerticalLayoutGroup>();
+            notificationParentObj.transform.SetParent(parentTransform, false);
+            var vertical = notificationParentObj.AddComponent<VerticalLayoutGroup>();
             vertical.transform.localPosition = new Vector3(0, 150, 0);
             vertical.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
 
@@ -120,7 +120,7 @@ internal class UIManager
             vertical.childForceExpandWidth = false;
             vertical.childForceExpandHeight = false;
 
-            topNotificationParent = settingsObj.transform;
+            topNotificationParent = notificationParentObj.transform;
             Utils.DebugLog("topNotificationParent added " + topNotificationParent.name + ", its parent is " + topNotificationParent.transform.parent.name);
         }
     }

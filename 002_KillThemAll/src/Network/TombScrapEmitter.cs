@@ -20,15 +20,15 @@ namespace KillThemAll.Network
         }
 
         [ServerRpc]
-        public void SendTombDataSaveServerRpc(ulong tombScrap_Id,string enemyKilled_Id, string playerKilled, int mesh, int mat)
+        public void SendTombDataSaveServerRpc(ulong tombScrap_Id,string enemyName, string playerName, int mesh, int mat)
         {
-            SendTombDataSaveClientRpc(tombScrap_Id, enemyKilled_Id, playerKilled, mesh, mat);
+            SendTombDataSaveClientRpc(tombScrap_Id, enemyName, playerName, mesh, mat);
         }
 
         [ClientRpc]
-        public void SendTombDataSaveClientRpc(ulong tombScrap_Id, string enemyKilled_Id, string playerKilled, int mesh, int mat)
+        public void SendTombDataSaveClientRpc(ulong tombScrap_Id, string enemyName, string playerName, int mesh, int mat)
         {
-            Utils.GetScrapObject(tombScrap_Id).GetComponent<TombScrap>().LoadItemSaveDataOnJoin(enemyKilled_Id, playerKilled, mesh, mat);
+            Utils.GetScrapObject(tombScrap_Id).GetComponent<TombScrap>().LoadItemSaveDataOnJoin(enemyName, playerName, mesh, mat);
         }
     }
 }
