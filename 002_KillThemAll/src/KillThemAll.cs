@@ -208,7 +208,7 @@ namespace KillThemAll
             Utils.DebugLog("Finished creating config entries based on enemies found!");
 
             // The tomb store lives in the config file as a single string entry that starts empty.
-            // The save and remove methods above rely on this entry being bound, so Initialise must
+            // The save and remove methods below rely on this entry being bound, so Initialise must
             // run before any of them.
             TombSaveEntry = Config.Bind("!IGNORE THIS!", "Tomb Saving", "", "DO NOT DELETE");
         }
@@ -352,7 +352,6 @@ namespace KillThemAll
                 Utils.DebugLog("ERROR: Failed to load hit mark sfx asset bundles");
                 return;
             }
-            KillableEnemyManager.Instance.hitmarkSfx = new List<AudioClip>();
             KillableEnemyManager.Instance.hitmarkSfx = hitMarkSfxAsset.LoadAllAssets<AudioClip>().ToList();
             // Index 0 throws if the bundle holds no audio clips, so the bundle must contain at
             // least one clip.
@@ -390,7 +389,6 @@ namespace KillThemAll
                 Utils.DebugLog("ERROR: Failed to load hit mark sfx asset bundles");
                 return;
             }
-            KillableEnemyManager.Instance.playerReactionSfx = new List<AudioClip>();
             KillableEnemyManager.Instance.playerReactionSfx = playerReactionsSfxAsset.LoadAllAssets<AudioClip>().ToList();
             if (KillableEnemyManager.Instance.playerReactionSfx[0])
             {
