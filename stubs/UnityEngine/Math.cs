@@ -65,7 +65,6 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / MathF.PI;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static float Floor(float f) => MathF.Floor(f);
         public static float Clamp01(float value) => Math.Clamp(value, 0f, 1f);
     }
 

@@ -148,7 +148,7 @@ internal static class Utils
         // Adds 360 minutes so a normalized time of 0 reads as hour 6; with normalized 0.5 over 18
         // hours, 540 + 360 = 900 minutes, hour 15.
         int timeInMinutes = ((int)(TimeOfDay.Instance.normalizedTimeOfDay * (60f * TimeOfDay.Instance.numberOfHours)) + 360);
-        int hoursElapsed = (int)Mathf.Floor(timeInMinutes / 60);
+        int hoursElapsed = timeInMinutes / 60;
         return hoursElapsed;
     }
 }
